@@ -1,0 +1,8 @@
+using Microsoft.Exchange.WebServices.Data;
+
+namespace LandaLio.Authentication
+{
+	internal class TraceListener
+	{
+	}
+}
