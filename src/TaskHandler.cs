@@ -8,7 +8,7 @@ namespace LandaLio
 {
 
 
-    class TaskHandler
+    public class TaskHandler
     {
         ExchangeService service = null;
         EDError taskError = null;

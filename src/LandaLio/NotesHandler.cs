@@ -4,7 +4,7 @@ using Microsoft.Exchange.WebServices.Data;
 
 namespace LandaLio
 {
-    class NotesHandler
+    public class NotesHandler
     {
         private ExchangeService service;
 
@@ -534,6 +534,8 @@ namespace LandaLio
                         break;
                 }
 
+                if (prop != null)
+                    result = true;
             }
             catch (Exception)
             {

@@ -5,7 +5,7 @@ using Microsoft.Exchange.WebServices.Data;
 
 namespace LandaLio.Authentication
 {
-	internal class Authentication
+	public class Authentication
 	{
 		static Authentication()
 		{

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace LandaLio
 {
-    internal class CalendarHandler
+    public class CalendarHandler
     {
         private MeetingResponseType responseType;
         // Need to set this as NonMeeting (0) as this is not a field automatically set by the ews data wrapper. It is actually set in the
@@ -999,6 +999,9 @@ namespace LandaLio
                         calError.SetError("Invalid field type specified", -4, "SetCustomField");
                         break;
                 }
+
+                if (property != null)
+                    rv = true;
             }
             catch (Exception)
             {
