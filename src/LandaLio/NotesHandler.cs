@@ -329,7 +329,7 @@ namespace LandaLio
                         }
                         break;
                     default:
-                        noteError.SetError("No field found with the name " + field, -1022, "SetField");
+                        noteError.SetError("No field found with the name " + field, -1022, "GetField");
                         result = "!!ERROR!!";
                         break;
                 }
