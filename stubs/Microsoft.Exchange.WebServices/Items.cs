@@ -244,7 +244,7 @@ namespace Microsoft.Exchange.WebServices.Data
             InternetMessageHeaderCollection headers = new InternetMessageHeaderCollection();
             headers.AddRange(Headers());
             received.Values["InternetMessageHeaders"] = headers;
-            Server.MailboxOf(Service.Url, address).Add(WellKnownFolderName.Inbox, received);
+            Service.MailboxOf(address).Add(WellKnownFolderName.Inbox, received);
         }
 
         internal virtual List<InternetMessageHeader> Headers()
@@ -451,7 +451,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
                     Item copy = stored.Copy(null);
                     copy.Values["AppointmentState"] = 3;
-                    Server.MailboxOf(Service.Url, attendee.Address).Add(WellKnownFolderName.Calendar, copy);
+                    Service.MailboxOf(attendee.Address).Add(WellKnownFolderName.Calendar, copy);
                 }
             }
         }
@@ -502,7 +502,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 Service.Mailbox.Move(stored, WellKnownFolderName.DeletedItems);
                 foreach (Attendee attendee in stored.Attendees)
                 {
-                    foreach (Item copy in Server.MailboxOf(Service.Url, attendee.Address).Folder(WellKnownFolderName.Calendar))
+                    foreach (Item copy in Service.MailboxOf(attendee.Address).Folder(WellKnownFolderName.Calendar))
                     {
                         if (Equals(copy.Values.GetValueOrDefault("MeetingId"), stored.Values["MeetingId"]))
                             copy.Values["AppointmentState"] = 7;

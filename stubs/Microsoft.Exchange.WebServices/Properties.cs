@@ -16,7 +16,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class MessageBody : ComplexProperty
     {
-        public MessageBody(BodyType bodyType, string text)
+        internal MessageBody(BodyType bodyType, string text)
         {
             BodyType = bodyType;
             Text = text;

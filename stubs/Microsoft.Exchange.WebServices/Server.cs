@@ -19,7 +19,7 @@ namespace Microsoft.Exchange.WebServices.Data
             {
                 string key = url + " " + address;
                 if (!mailboxes.TryGetValue(key, out Mailbox mailbox))
-                    mailboxes[key] = mailbox = new Mailbox(url, address);
+                    mailboxes[key] = mailbox = new Mailbox(address);
                 return mailbox;
             }
         }
@@ -29,13 +29,10 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         private readonly Dictionary<WellKnownFolderName, List<Item>> folders = new Dictionary<WellKnownFolderName, List<Item>>();
 
-        internal Mailbox(Uri url, string address)
+        internal Mailbox(string address)
         {
-            Url = url;
             Address = address;
         }
-
-        internal Uri Url { get; private set; }
 
         internal string Address { get; private set; }
 

@@ -43,11 +43,8 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ImpersonatedUserId(ConnectingIdType idType, string id)
         {
-            IdType = idType;
             Id = id;
         }
-
-        public ConnectingIdType IdType { get; private set; }
 
         public string Id { get; private set; }
     }
@@ -109,8 +106,14 @@ namespace Microsoft.Exchange.WebServices.Data
                 string address = ImpersonatedUserId != null ? ImpersonatedUserId.Id : autodiscoverAddress;
                 if (address == null && Credentials is WebCredentials web)
                     address = (web.Credentials as NetworkCredential)?.UserName;
-                return Server.MailboxOf(Url, address);
+                return MailboxOf(address);
             }
+        }
+
+        // Another mailbox on the same server.
+        internal Mailbox MailboxOf(string address)
+        {
+            return Server.MailboxOf(Url, address);
         }
 
         internal void Trace(string operation, string target)
@@ -152,7 +155,7 @@ namespace Microsoft.Exchange.WebServices.Data
             Properties = new List<PropertyDefinitionBase>(additionalProperties);
         }
 
-        public BasePropertySet BasePropertySet { get; private set; }
+        internal BasePropertySet BasePropertySet { get; private set; }
 
         public BodyType? RequestedBodyType { get; set; }
 
@@ -171,7 +174,7 @@ namespace Microsoft.Exchange.WebServices.Data
             PageSize = pageSize;
         }
 
-        public int PageSize { get; private set; }
+        internal int PageSize { get; private set; }
 
         public PropertySet PropertySet { get; set; }
     }

@@ -88,45 +88,44 @@ namespace LandaLioTests
         }
 
         [Theory]
+        [InlineData("contacts")]
+        [InlineData("mileage")]
+        [InlineData("netmeetingautostart")]
+        [InlineData("netmeetingofficedocument")]
+        [InlineData("netmeetingorganizeralias")]
+        [InlineData("netmeetingserver")]
+        [InlineData("netmeetingtype")]
+        [InlineData("reminderoverridedefault")]
+        [InlineData("remindersound")]
+        [InlineData("remindersoundfile")]
+        public void UnsupportedFieldIsReportedBySetFieldAndGetField(string field)
+        {
+            Assert.False(handler.SetField(new Appointment(service), field, "x"));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new Appointment(service), field));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "GetField"), handler.GetLastError());
+        }
+
+        [Theory]
         [InlineData("duration", "The duration field is read-only.", -1096)]
         [InlineData("isrecurring", "The isrecurring field is read-only.", -1096)]
         [InlineData("modify", "The modify field is read only.", -1096)]
         [InlineData("organizer", "The organizer field is read-only.", -1096)]
         [InlineData("size", "The size field is read-only.", -1096)]
-        [InlineData("contacts", "The contacts field is unsupported.", -1101)]
-        [InlineData("mileage", "The mileage field is unsupported.", -1101)]
-        [InlineData("netmeetingautostart", "The netmeetingautostart field is unsupported.", -1101)]
-        [InlineData("netmeetingofficedocument", "The netmeetingofficedocument field is unsupported.", -1101)]
-        [InlineData("netmeetingorganizeralias", "The netmeetingorganizeralias field is unsupported.", -1101)]
-        [InlineData("netmeetingserver", "The netmeetingserver field is unsupported.", -1101)]
-        [InlineData("netmeetingtype", "The netmeetingtype field is unsupported.", -1101)]
-        [InlineData("reminderoverridedefault", "The reminderoverridedefault field is unsupported.", -1101)]
-        [InlineData("remindersound", "The remindersound field is unsupported.", -1101)]
-        [InlineData("remindersoundfile", "The remindersoundfile field is unsupported.", -1101)]
         [InlineData("meetingresponse", "Invalid value provided for meetingresponse", -1089)]
-        [InlineData("nonsense", "No field found with the name nonsense", -1022)]
-        public void SetFieldRefusesReadOnlyUnsupportedAndUnknownFields(string field, string message, int code)
+        public void SetFieldRefusesReadOnlyFieldsAndBadValues(string field, string message, int code)
         {
             Assert.False(handler.SetField(new Appointment(service), field, "x"));
             Assert.Equal(Exchange.Error(message, code, "SetField"), handler.GetLastError());
         }
 
-        [Theory]
-        [InlineData("contacts", "The contacts field is unsupported.", -1101)]
-        [InlineData("mileage", "The mileage field is unsupported.", -1101)]
-        [InlineData("netmeetingautostart", "The netmeetingautostart field is unsupported.", -1101)]
-        [InlineData("netmeetingofficedocument", "The netmeetingofficedocument field is unsupported.", -1101)]
-        [InlineData("netmeetingorganizeralias", "The netmeetingorganizeralias field is unsupported.", -1101)]
-        [InlineData("netmeetingserver", "The netmeetingserver field is unsupported.", -1101)]
-        [InlineData("netmeetingtype", "The netmeetingtype field is unsupported.", -1101)]
-        [InlineData("reminderoverridedefault", "The reminderoverridedefault field is unsupported.", -1101)]
-        [InlineData("remindersound", "The remindersound field is unsupported.", -1101)]
-        [InlineData("remindersoundfile", "The remindersoundfile field is unsupported.", -1101)]
-        [InlineData("nonsense", "No field found with the name nonsense", -1022)]
-        public void GetFieldReportsUnsupportedAndUnknownFields(string field, string message, int code)
+        [Fact]
+        public void UnknownFieldIsReported()
         {
-            Assert.Equal("!!ERROR!!", handler.GetField(new Appointment(service), field));
-            Assert.Equal(Exchange.Error(message, code, "GetField"), handler.GetLastError());
+            Assert.False(handler.SetField(new Appointment(service), "nonsense", "x"));
+            Assert.Equal(Exchange.Error("No field found with the name nonsense", -1022, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new Appointment(service), "nonsense"));
+            Assert.Equal(Exchange.Error("No field found with the name nonsense", -1022, "GetField"), handler.GetLastError());
         }
     }
 }

@@ -108,6 +108,20 @@ namespace LandaLioTests
         }
 
         [Theory]
+        [InlineData("auto forwarded")]
+        [InlineData("flag icon")]
+        [InlineData("is marked as task")]
+        [InlineData("mileage")]
+        [InlineData("task completed date")]
+        public void UnsupportedFieldIsReportedBySetFieldAndGetField(string field)
+        {
+            Assert.False(handler.SetField(new EmailMessage(service), field, "x"));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new EmailMessage(service), field));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "GetField"), handler.GetLastError());
+        }
+
+        [Theory]
         [InlineData("conversation index", "The conversation index field is read only.", -1096)]
         [InlineData("conversation topic", "The conversation topic field is read only.", -1096)]
         [InlineData("created", "The created field is read only.", -1096)]
@@ -116,29 +130,19 @@ namespace LandaLioTests
         [InlineData("size", "The size field is read only.", -1096)]
         [InlineData("voting response", "The voting response field is read only.", -1096)]
         [InlineData("expires", "The expires field is read only.", -1096)]
-        [InlineData("auto forwarded", "The auto forwarded field is unsupported.", -1101)]
-        [InlineData("flag icon", "The flag icon field is unsupported.", -1101)]
-        [InlineData("is marked as task", "The is marked as task field is unsupported.", -1101)]
-        [InlineData("mileage", "The mileage field is unsupported.", -1101)]
-        [InlineData("task due date", "The task due date field is unsupported.", -1101)]
-        [InlineData("nonsense", "No field found with the name nonsense", -1022)]
-        public void SetFieldRefusesReadOnlyUnsupportedAndUnknownFields(string field, string message, int code)
+        public void SetFieldRefusesReadOnlyFieldsAndBadValues(string field, string message, int code)
         {
             Assert.False(handler.SetField(new EmailMessage(service), field, "x"));
             Assert.Equal(Exchange.Error(message, code, "SetField"), handler.GetLastError());
         }
 
-        [Theory]
-        [InlineData("auto forwarded", "The auto forwarded field is unsupported.", -1101)]
-        [InlineData("flag icon", "The flag icon field is unsupported.", -1101)]
-        [InlineData("is marked as task", "The is marked as task field is unsupported.", -1101)]
-        [InlineData("mileage", "The mileage field is unsupported.", -1101)]
-        [InlineData("to do task ordinal", "The to do task ordinal field is unsupported.", -1101)]
-        [InlineData("nonsense", "Invalid field name specified", -1022)]
-        public void GetFieldReportsUnsupportedAndUnknownFields(string field, string message, int code)
+        [Fact]
+        public void UnknownFieldIsReported()
         {
-            Assert.Equal("!!ERROR!!", handler.GetField(new EmailMessage(service), field));
-            Assert.Equal(Exchange.Error(message, code, "GetField"), handler.GetLastError());
+            Assert.False(handler.SetField(new EmailMessage(service), "nonsense", "x"));
+            Assert.Equal(Exchange.Error("No field found with the name nonsense", -1022, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new EmailMessage(service), "nonsense"));
+            Assert.Equal(Exchange.Error("Invalid field name specified", -1022, "GetField"), handler.GetLastError());
         }
 
         [Fact]

@@ -69,29 +69,34 @@ namespace LandaLioTests
         }
 
         [Theory]
+        [InlineData("reminder override default")]
+        [InlineData("reminder sound")]
+        [InlineData("reminder sound file")]
+        [InlineData("schedule + priority")]
+        public void UnsupportedFieldIsReportedBySetFieldAndGetField(string field)
+        {
+            Assert.False(handler.SetField(new Task(service), field, "x"));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new Task(service), field));
+            Assert.Equal(Exchange.Error("The " + field + " field is unsupported.", -1101, "GetField"), handler.GetLastError());
+        }
+
+        [Theory]
         [InlineData("owner", "The owner field is read only.", -1096)]
-        [InlineData("reminder override default", "The reminder override default field is unsupported.", -1101)]
-        [InlineData("reminder sound", "The reminder sound field is unsupported.", -1101)]
-        [InlineData("reminder sound file", "The reminder sound file field is unsupported.", -1101)]
-        [InlineData("schedule + priority", "The schedule + priority field is unsupported.", -1101)]
         [InlineData("status", "Invalid field value passed.", -4)]
-        [InlineData("nonsense", "No field found with the name nonsense", -1022)]
-        public void SetFieldRefusesReadOnlyUnsupportedAndUnknownFields(string field, string message, int code)
+        public void SetFieldRefusesReadOnlyFieldsAndBadValues(string field, string message, int code)
         {
             Assert.False(handler.SetField(new Task(service), field, "x"));
             Assert.Equal(Exchange.Error(message, code, "SetField"), handler.GetLastError());
         }
 
-        [Theory]
-        [InlineData("reminder override default", "The reminder override default field is unsupported.", -1101)]
-        [InlineData("reminder sound", "The reminder sound field is unsupported.", -1101)]
-        [InlineData("reminder sound file", "The reminder sound file field is unsupported.", -1101)]
-        [InlineData("schedule + priority", "The schedule + priority field is unsupported.", -1101)]
-        [InlineData("nonsense", "No field found with the name nonsense", -1022)]
-        public void GetFieldReportsUnsupportedAndUnknownFields(string field, string message, int code)
+        [Fact]
+        public void UnknownFieldIsReported()
         {
-            Assert.Equal("!!ERROR!!", handler.GetField(new Task(service), field));
-            Assert.Equal(Exchange.Error(message, code, "GetField"), handler.GetLastError());
+            Assert.False(handler.SetField(new Task(service), "nonsense", "x"));
+            Assert.Equal(Exchange.Error("No field found with the name nonsense", -1022, "SetField"), handler.GetLastError());
+            Assert.Equal("!!ERROR!!", handler.GetField(new Task(service), "nonsense"));
+            Assert.Equal(Exchange.Error("No field found with the name nonsense", -1022, "GetField"), handler.GetLastError());
         }
     }
 }
