@@ -538,46 +538,46 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.Currency);
                         break;
 
                     case "date":
                     case "time":
                     case "datetime":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.String);
                         break;
 
                     case "duration":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.Integer);
                         break;
 
                     case "keywords":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.String);
                         break;
 
                     case "number":
                     case "integer":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.Integer);
                         break;
 
                     case "percent":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.Double);
                         break;
 
                     case "text":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.String);
                         break;
 
                     case "yesno":
                     case "boolean":
-                        epd = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings,
+                        epd = new ExtendedPropertyDefinition(new Guid(PSETID_Custom),
                                                             field, MapiPropertyType.Boolean);
                         break;
 
@@ -591,7 +591,7 @@ namespace LandaLio
                 if (epd != null)
                 {
                     // By setting the field, we create it.
-                    theTask.SetExtendedProperty(epd, null);
+                    theTask.SetExtendedProperty(epd, epd.MapiType == MapiPropertyType.String ? "" : epd.MapiType == MapiPropertyType.Boolean ? (object)false : 0);
                     returnVal = true;
                 }
             } // End Try

@@ -68,6 +68,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public void SetExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition, object value)
         {
+            if (value == null)
+                throw new ArgumentNullException(nameof(value), "An extended property can't be set to null.");
             ExtendedProperties.RemoveAll(p => p.PropertyDefinition == extendedPropertyDefinition);
             ExtendedProperties.Add(new ExtendedProperty(extendedPropertyDefinition, value));
         }

@@ -176,7 +176,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public string Name { get; private set; }
 
-        internal MapiPropertyType MapiType { get; private set; }
+        public MapiPropertyType MapiType { get; private set; }
 
         public override bool Equals(object obj)
         {

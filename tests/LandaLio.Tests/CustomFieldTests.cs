@@ -50,6 +50,34 @@ namespace LandaLioTests
         }
 
         [Fact]
+        public void CreatedCustomFieldIsTheOneReadBack()
+        {
+            MailHandler mail = new MailHandler { ExchService = service };
+            EmailMessage msg = new EmailMessage(service);
+            Assert.True(mail.CreateCustomField(msg, "Count", "number"));
+            mail.Save(msg, "DontSend");
+            Assert.Equal("0", mail.GetCustomField(msg, "Count", "number"));
+
+            CalendarHandler calendar = new CalendarHandler { ExchService = service };
+            Appointment evt = new Appointment(service);
+            Assert.True(calendar.CreateCustomField(evt, "Count", "number"));
+            calendar.Save(evt, "");
+            Assert.Equal("0", calendar.GetCustomField(evt, "Count", "number"));
+
+            NotesHandler notes = new NotesHandler { ExchService = service };
+            EmailMessage note = new EmailMessage(service);
+            Assert.True(notes.CreateCustomField(note, "Count", "number"));
+            notes.Save(note, "", new FolderId(WellKnownFolderName.Notes));
+            Assert.Equal("0", notes.GetCustomField(note, "Count", "number"));
+
+            TaskHandler tasks = new TaskHandler { ExchService = service };
+            Task task = new Task(service);
+            Assert.True(tasks.CreateCustomField(task, "Count", "number"));
+            tasks.Save(task, "");
+            Assert.Equal("0", tasks.GetCustomField(task, "Count", "number"));
+        }
+
+        [Fact]
         public void UnknownCustomFieldTypeIsReported()
         {
             MailHandler mail = new MailHandler();

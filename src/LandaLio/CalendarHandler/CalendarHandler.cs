@@ -867,39 +867,39 @@ namespace LandaLio
                 switch (type.ToLower())
                 {
                     case "currency":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
 
                     case "date":
                     case "time":
                     case "datetime":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
 
                     case "duration":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
 
                     case "keywords":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
 
                     case "number":
                     case "integer":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
 
                     case "percent":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
 
                     case "text":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
 
                     case "yesno":
                     case "boolean":
-                        cusDef = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        cusDef = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
 
                     default:
@@ -909,7 +909,7 @@ namespace LandaLio
 
                 if (cusDef != null)
                 {
-                    evt.SetExtendedProperty(cusDef, null);
+                    evt.SetExtendedProperty(cusDef, cusDef.MapiType == MapiPropertyType.String ? "" : cusDef.MapiType == MapiPropertyType.Boolean ? (object)false : 0);
                     rv = true;
                 }
             }

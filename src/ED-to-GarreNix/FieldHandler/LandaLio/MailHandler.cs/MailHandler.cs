@@ -1500,32 +1500,32 @@ namespace LandaLio
                 switch (type.ToLower())             // Sets the type of field to set, can be changed to MapiPropType in the future...
                 {
                     case "currency":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Currency);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Currency);
                         break;
                     case "date":
                     case "time":
                     case "datetime":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "duration":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "keywords":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "number":
                     case "integer":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Integer);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Integer);
                         break;
                     case "percent":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Double);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Double);
                         break;
                     case "text":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.String);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.String);
                         break;
                     case "yesno":
                     case "boolean":
-                        extDefinition = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, field, MapiPropertyType.Boolean);
+                        extDefinition = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
                         mailError.SetError("Invalid custom field type specified", (Int32)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "CreateCustomField");
@@ -1534,7 +1534,7 @@ namespace LandaLio
 
                 if (extDefinition != null)              // Don't create anything if an invalid field type was specified
                 {
-                    msg.SetExtendedProperty(extDefinition, null);
+                    msg.SetExtendedProperty(extDefinition, extDefinition.MapiType == MapiPropertyType.String ? "" : extDefinition.MapiType == MapiPropertyType.Boolean ? (Object)false : 0);
                     create = true;
                 }
             }
