@@ -177,7 +177,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             if (value is ComplexProperty complex)
                 return complex.Copy();
-            if (value is IList list)
+            if (value is IList list && value is not Array)
             {
                 IList copy = (IList)Activator.CreateInstance(value.GetType());
                 foreach (object element in list)
@@ -243,6 +243,7 @@ namespace Microsoft.Exchange.WebServices.Data
             received.Values["IsRead"] = false;
             received.Values["DateTimeReceived"] = DateTime.Now;
             received.Values["ConversationTopic"] = Subject;
+            received.Values["ConversationIndex"] = Guid.NewGuid().ToByteArray();
             InternetMessageHeaderCollection headers = new InternetMessageHeaderCollection();
             headers.AddRange(Headers());
             received.Values["InternetMessageHeaders"] = headers;

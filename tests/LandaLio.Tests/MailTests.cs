@@ -55,7 +55,19 @@ namespace LandaLioTests
                 Assert.Equal("Report", mail.GetField(received, "conversation topic"));
                 Assert.Contains("Subject: Report\r\n", mail.GetField(received, "header"));
                 Assert.NotEqual("", mail.GetField(received, "received"));
+                Assert.Equal(Convert.ToHexString(received.ConversationIndex), mail.GetField(received, "conversation index"));
             }
+        }
+
+        [Fact]
+        public void SendingAMessageWithoutATagGivesItsIdInSentItems()
+        {
+            EmailMessage msg = new EmailMessage(alice);
+            mail.SetField(msg, "to", "bob@" + domain);
+            mail.SetField(msg, "subject", "Untagged");
+
+            string sentId = mail.Save(msg, "");
+            Assert.Equal(Exchange.FindOne<EmailMessage>(alice, WellKnownFolderName.SentItems, "Untagged").Id.UniqueId, sentId);
         }
 
         [Fact]

@@ -409,7 +409,7 @@ namespace LandaLio
                         }
                         break;
                     case "conversation index":
-                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToString(msg.ConversationIndex);
+                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
                     case "conversation topic":
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
@@ -740,7 +740,7 @@ namespace LandaLio
                         }
                         break;
                     case "conversation index":
-                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToString(msg.ConversationIndex);
+                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
                     case "conversation topic":
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
@@ -1071,7 +1071,7 @@ namespace LandaLio
                         }
                         break;
                     case "conversation index":
-                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToString(msg.ConversationIndex);
+                        gf = (msg.ConversationIndex == null) ? "" : Convert.ToHexString(msg.ConversationIndex);
                         break;
                     case "conversation topic":
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
@@ -1399,6 +1399,12 @@ namespace LandaLio
                             sentMessageTag = p.Value.ToString();
                     }
 
+                    if (sentMessageTag == "")                   // Tag the message, so that we can find it in the Sent Items
+                    {
+                        sentMessageTag = "SentMessage:" + (new Random().Next(Int32.MinValue, Int32.MaxValue));
+                        msg.SetExtendedProperty(extSentMsgTagDef, sentMessageTag);
+                    }
+
                     msg.SendAndSaveCopy();                      // Send and save a copy...
 
                     Thread.Sleep(1500);                         // Wait for a bit...
@@ -1410,7 +1416,7 @@ namespace LandaLio
 
                     FindItemsResults<Item> sentItemResults = service.FindItems(WellKnownFolderName.SentItems, smSearchFilter, sentItemsView);
 
-                    if (sentItemResults != null)
+                    if (sentItemResults != null && sentItemResults.Items.Count > 0)
                     {
                         EmailMessage savedMessage = sentItemResults.Items.First() as EmailMessage;
                         saved = savedMessage.Id.UniqueId;                                       // Return the ID of the message sent after being saved...
@@ -1457,7 +1463,7 @@ namespace LandaLio
 
                 MimeContent mc = msg.MimeContent;
 
-                FileStream fs = new FileStream(filePath, FileMode.Create);
+                using FileStream fs = new FileStream(filePath, FileMode.Create);
 
                 fs.Write(mc.Content, 0, mc.Content.Length);
                 fs.Flush();
