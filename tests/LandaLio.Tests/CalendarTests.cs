@@ -71,6 +71,9 @@ namespace LandaLioTests
             Assert.Equal("0", calendar.Save(evt, "Send"));
             Assert.ThrowsAny<Exception>(() => Exchange.FindOne<Appointment>(alice, WellKnownFolderName.Calendar, "Planning"));
             Assert.Equal("Canceled", bob.GetField(CopyOf("bob", "Planning", out _), "meetingstatus"));
+
+            string retro = calendar.Save(Meeting("Retro", "bob@" + domain), "Send");
+            Assert.Equal(Exchange.FindOne<Appointment>(alice, WellKnownFolderName.Calendar, "Retro").Id.UniqueId, retro);
         }
 
         [Fact]

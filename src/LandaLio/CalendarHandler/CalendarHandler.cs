@@ -12,6 +12,7 @@ namespace LandaLio
         // Need to set this as NonMeeting (0) as this is not a field automatically set by the ews data wrapper. It is actually set in the
         // SetField method as the value for the Meeting Status. 
         private int MeetingStatus = 0;
+        private Appointment MeetingStatusItem = null;     // The appointment the Meeting Status was set on
 
         private static string PSETID_Common = "{00062008-0000-0000-C000-000000000046}";
         private static string PSETID_Address = "{00062004-0000-0000-C000-000000000046}";
@@ -180,6 +181,7 @@ namespace LandaLio
                         break;
 
                     case "meetingstatus":
+                        MeetingStatusItem = evt;
                         if (value == "NonMeeting") { MeetingStatus = 0;}
                         else if (value == "Meeting"){MeetingStatus = 1;}
                         else if (value == "Received"){MeetingStatus = 3;}
@@ -716,8 +718,9 @@ namespace LandaLio
                 appt.Delete(deleteMode);
                 rv = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                calError.SetError("Error deleting the calendar item: " + ex.Message, -1, ex.Source);
                 return false;
             }
             return rv;
@@ -742,7 +745,7 @@ namespace LandaLio
                     {
                         if (evt.Id != null)   // If the appointment already exists...
                         {
-                            if (MeetingStatus == 5 || MeetingStatus == 7)
+                            if (MeetingStatusItem == evt && (MeetingStatus == 5 || MeetingStatus == 7))
                             {
                                 evt.CancelMeeting();
                             }
@@ -755,7 +758,7 @@ namespace LandaLio
                         {
                             evt.Save(SendInvitationsMode.SendToAllAndSaveCopy);
                         }
-                        if (MeetingStatus == 5 || MeetingStatus == 7)
+                        if (MeetingStatusItem == evt && (MeetingStatus == 5 || MeetingStatus == 7))
                         {
                             rv = "0";
                         }
