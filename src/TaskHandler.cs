@@ -179,7 +179,7 @@ namespace LandaLio
                         break;
 
                     case "sensitivity":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "confidential":
                                 theTask.Sensitivity = Sensitivity.Confidential;
@@ -204,6 +204,7 @@ namespace LandaLio
                         break;
 
                     case "status":
+                        value = value.ToLower();
                         if (value == "completed")
                             theTask.Status = TaskStatus.Completed;
                         else if (value == "deferred")

@@ -43,6 +43,7 @@ namespace LandaLioTests
         [InlineData("sensitivity", "normal", "Normal")]
         [InlineData("sensitivity", "personal", "Personal")]
         [InlineData("sensitivity", "private", "Private")]
+        [InlineData("sensitivity", "Private", "Private")]
         [InlineData("sensitivity", "other", "Normal")]
         [InlineData("subject", "Review", "Review")]
         public void SetFieldValueReadsBackThroughGetField(string field, string value, string expected)

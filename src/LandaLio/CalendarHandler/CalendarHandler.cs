@@ -305,7 +305,7 @@ namespace LandaLio
                         break;
 
                     case "sensitivity":
-                        switch (value)
+                        switch (value.ToLower())
                         {
                             case "confidential":
                                 evt.Sensitivity = Sensitivity.Confidential;
