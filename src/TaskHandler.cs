@@ -368,15 +368,15 @@ namespace LandaLio
                         break;
 
                     case "mileage":
-                        returnVal = theTask.Mileage != null ? theTask.Mileage.ToString() : "";
+                        returnVal = theTask.Mileage != null ? theTask.Mileage : "";
                         break;
 
                     case "owner":
-                        returnVal = theTask.Owner != null ? theTask.Owner.ToString() : "";
+                        returnVal = theTask.Owner != null ? theTask.Owner : "";
                         break;
 
                     case "reminder":
-                        returnVal = theTask.IsReminderSet == true ? "True" : "False";
+                        returnVal = theTask.IsReminderSet ? "True" : "False";
                         break;
 
                     case "reminder override default":
@@ -447,7 +447,7 @@ namespace LandaLio
                         break;
 
                     case "subject":
-                        returnVal = theTask.Subject != null ? theTask.Subject.ToString() : "";
+                        returnVal = theTask.Subject != null ? theTask.Subject : "";
                         break;
 
                     case "team task":

@@ -299,8 +299,7 @@ namespace LandaLio
                         msg.ToRecipients.Add(emailToRecipient);
                         break;
                     case "unread":
-                        EmailMessage tm = (EmailMessage)msg;
-                        tm.IsRead = value.ToLower() == "true" ? true : false;       // Unread is the opposite of read. How does that make any sense?
+                        msg.IsRead = value.ToLower() == "true";       // Unread is the opposite of read. How does that make any sense?
                         break;
                     case "voting response":
                         mailError.SetError("The " + field + " field is read only.", (Int32)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
@@ -415,7 +414,6 @@ namespace LandaLio
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
                         break;
                     case "created":
-                        DateTime rt = msg.DateTimeCreated;
                         gf = Convert.ToString(msg.DateTimeCreated);
                         break;
                     case "defer until":
@@ -509,7 +507,6 @@ namespace LandaLio
                         gf = msg.ItemClass;
                         break;
                     case "modify":
-                        DateTime mod = msg.LastModifiedTime;
                         gf = Convert.ToString(msg.LastModifiedTime);
                         break;
                     case "originator delivery requested":
@@ -521,16 +518,13 @@ namespace LandaLio
                     case "received time":
                     case "received":        // so inconsistent... WTF, Microsoft...
                         DateTime receivedDt;
-                        string received;
 
                         Boolean propExist = msg.TryGetProperty(ItemSchema.DateTimeReceived, out receivedDt);
 
                         if (propExist)
-                            received = receivedDt.ToString();
+                            gf = receivedDt.ToString();
                         else
-                            received = "";
-
-                        gf = received;
+                            gf = "";
                         break;
                     case "remote status":
                         if (msg.ExtendedProperties.Count > 0)
@@ -573,8 +567,6 @@ namespace LandaLio
                             gf = msg.Body.Text;
                         break;
                     case "sensitivity":
-                        Sensitivity s = msg.Sensitivity;
-
                         switch (msg.Sensitivity)
                         {
                             case Sensitivity.Normal:
@@ -596,7 +588,6 @@ namespace LandaLio
                         break;
                     case "sent on":
                     case "sent":
-                        DateTime st = msg.DateTimeSent;
                         gf = Convert.ToString(msg.DateTimeSent);
                         break;
                     case "size":
@@ -746,7 +737,6 @@ namespace LandaLio
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
                         break;
                     case "created":
-                        DateTime rt = msg.DateTimeCreated;
                         gf = Convert.ToString(msg.DateTimeCreated);
                         break;
                     case "defer until":
@@ -840,7 +830,6 @@ namespace LandaLio
                         gf = msg.ItemClass;
                         break;
                     case "modify":
-                        DateTime mod = msg.LastModifiedTime;
                         gf = Convert.ToString(msg.LastModifiedTime);
                         break;
                     case "originator delivery requested":
@@ -852,16 +841,13 @@ namespace LandaLio
                     case "received time":
                     case "received":        // so inconsistent... WTF, Microsoft...
                         DateTime receivedDt;
-                        string received;
 
                         Boolean propExist = msg.TryGetProperty(ItemSchema.DateTimeReceived, out receivedDt);
 
                         if (propExist)
-                            received = receivedDt.ToString();
+                            gf = receivedDt.ToString();
                         else
-                            received = "";
-
-                        gf = received;
+                            gf = "";
                         break;
                     case "remote status":
                         if (msg.ExtendedProperties.Count > 0)
@@ -904,8 +890,6 @@ namespace LandaLio
                             gf = msg.Body.Text;
                         break;
                     case "sensitivity":
-                        Sensitivity s = msg.Sensitivity;
-
                         switch (msg.Sensitivity)
                         {
                             case Sensitivity.Normal:
@@ -927,7 +911,6 @@ namespace LandaLio
                         break;
                     case "sent on":
                     case "sent":
-                        DateTime st = msg.DateTimeSent;
                         gf = Convert.ToString(msg.DateTimeSent);
                         break;
                     case "size":
@@ -1077,7 +1060,6 @@ namespace LandaLio
                         gf = (msg.ConversationTopic == null) ? "" : msg.ConversationTopic;
                         break;
                     case "created":
-                        DateTime rt = msg.DateTimeCreated;
                         gf = Convert.ToString(msg.DateTimeCreated);
                         break;
                     case "defer until":
@@ -1171,7 +1153,6 @@ namespace LandaLio
                         gf = msg.ItemClass;
                         break;
                     case "modify":
-                        DateTime mod = msg.LastModifiedTime;
                         gf = Convert.ToString(msg.LastModifiedTime);
                         break;
                     case "originator delivery requested":
@@ -1183,16 +1164,13 @@ namespace LandaLio
                     case "received time":
                     case "received":        // so inconsistent... WTF, Microsoft...
                         DateTime receivedDt;
-                        string received;
 
                         Boolean propExist = msg.TryGetProperty(ItemSchema.DateTimeReceived, out receivedDt);
 
                         if (propExist)
-                            received = receivedDt.ToString();
+                            gf = receivedDt.ToString();
                         else
-                            received = "";
-
-                        gf = received;
+                            gf = "";
                         break;
                     case "remote status":
                         if (msg.ExtendedProperties.Count > 0)
@@ -1256,7 +1234,6 @@ namespace LandaLio
                         break;
                     case "sent on":
                     case "sent":
-                        DateTime st = msg.DateTimeSent;
                         gf = Convert.ToString(msg.DateTimeSent);
                         break;
                     case "size":
@@ -1376,8 +1353,7 @@ namespace LandaLio
 
                 if (msg.Id != null)
                 {
-                    EmailMessage atmsg = AtomicCopy(msg);
-                    msg = atmsg;
+                    msg = AtomicCopy(msg);
                 }
                 
                 msg.Save();

@@ -160,7 +160,6 @@ namespace LandaLio
             {
                 MessageBody body = null;
                 bool success = false;
-                ExtendedPropertyDefinition prop = null;
                 switch (field.ToLower())
                 {
                     case "body":
@@ -203,7 +202,6 @@ namespace LandaLio
                         }
                         break;
                     case "created":
-                        DateTime created = note.DateTimeCreated;
                         result = Convert.ToString(note.DateTimeCreated);
                         break;
                     case "form name":
@@ -239,7 +237,6 @@ namespace LandaLio
                         result = note.ItemClass;
                         break;
                     case "modify":
-                        DateTime modified = note.LastModifiedTime;
                         result = Convert.ToString(note.LastModifiedTime);
                         break;
                     case "rtf body":

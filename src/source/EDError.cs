@@ -46,9 +46,7 @@ namespace LandaLio
         //get errors
         public String GetError()
         {
-            String retVal = "";
-            retVal = string.Format("MESSAGE: {0}\r\nCODE: {1}\r\nSOURCE: {2}", this.Message, this.Code, this.Source);
-            return retVal;
+            return string.Format("MESSAGE: {0}\r\nCODE: {1}\r\nSOURCE: {2}", this.Message, this.Code, this.Source);
         }
 
         //clear errors

@@ -81,7 +81,7 @@ namespace LandaLio
                         break;
 
                     case "body":
-                       evt.Body = (MessageBody)value;
+                       evt.Body = value;
                         break;
 
                     case "busystatus":
