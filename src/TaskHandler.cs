@@ -53,7 +53,7 @@ namespace LandaLio
                         break;
 
                     case "billing information":
-                        ExtendedPropertyDefinition bi = new ExtendedPropertyDefinition(new Guid(PSETID_Common), 0x8535, MapiPropertyType.String);
+                        ExtendedPropertyDefinition bi = new ExtendedPropertyDefinition(new Guid(PSETID_Common), (int)NamedProperties.BILLINGINFORMATION, MapiPropertyType.String);
                         theTask.SetExtendedProperty(bi, value);
                         break;
 
@@ -109,7 +109,7 @@ namespace LandaLio
                         break;
 
                     case "form name":
-                        ExtendedPropertyDefinition fn = new ExtendedPropertyDefinition(0x001A, MapiPropertyType.String);
+                        ExtendedPropertyDefinition fn = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                         theTask.SetExtendedProperty(fn, value);
                         break;
 
@@ -132,7 +132,7 @@ namespace LandaLio
                         break;
 
                     case "message class":
-                        ExtendedPropertyDefinition mc = new ExtendedPropertyDefinition(0x001A, MapiPropertyType.String);
+                        ExtendedPropertyDefinition mc = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                         theTask.SetExtendedProperty(mc, value);
                         break;
 
@@ -267,7 +267,7 @@ namespace LandaLio
                     case "billing information":
                         if (theTask.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition bi = new ExtendedPropertyDefinition(new Guid(PSETID_Common), 0x8535, MapiPropertyType.String);
+                            ExtendedPropertyDefinition bi = new ExtendedPropertyDefinition(new Guid(PSETID_Common), (int)NamedProperties.BILLINGINFORMATION, MapiPropertyType.String);
                             foreach (ExtendedProperty exProp in theTask.ExtendedProperties)
                             {
                                 if (exProp.PropertyDefinition == bi)
@@ -331,7 +331,7 @@ namespace LandaLio
                     case "form name":
                         if (theTask.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition fn = new ExtendedPropertyDefinition(0x001A, MapiPropertyType.String);
+                            ExtendedPropertyDefinition fn = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                             foreach (ExtendedProperty exProp in theTask.ExtendedProperties)
                             {
                                 if (exProp.PropertyDefinition == fn)
@@ -355,7 +355,7 @@ namespace LandaLio
                     case "message class":
                         if (theTask.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition mc = new ExtendedPropertyDefinition(0x001A, MapiPropertyType.String);
+                            ExtendedPropertyDefinition mc = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                             foreach (ExtendedProperty exProp in theTask.ExtendedProperties)
                             {
                                 if (exProp.PropertyDefinition == mc)

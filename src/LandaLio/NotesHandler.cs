@@ -53,12 +53,12 @@ namespace LandaLio
                         note.Categories.Add(value);
                         break;
                     case "created":
-                        noteError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        noteError.SetError("The " + field + " field is read only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         result = false;
                         break;
                     case "form name":
                         //FORM NAME 
-                        ExtendedPropertyDefinition formName = new ExtendedPropertyDefinition(26, MapiPropertyType.String);
+                        ExtendedPropertyDefinition formName = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                         note.SetExtendedProperty(formName, value);
                         break;
                     case "html body":
@@ -87,7 +87,7 @@ namespace LandaLio
                         note.ItemClass = value;
                         break;
                     case "modify":
-                        noteError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        noteError.SetError("The " + field + " field is read only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         result = false;
                         break;
                     case "subject":
@@ -137,7 +137,7 @@ namespace LandaLio
                         note.SetExtendedProperty(topProp, Convert.ToInt32(value));
                         break;
                     default:
-                        noteError.SetError("No field found with the name " + field, -1022, "SetField");
+                        noteError.SetError("No field found with the name " + field, (int)ErrorCodes.ED_ERR_FIELD_DOES_NOT_EXIST, "SetField");
                         result = false;
                         break;
                 }
@@ -208,7 +208,7 @@ namespace LandaLio
 
                         if (note.ExtendedProperties.Count > 0)
                         {
-                            ExtendedPropertyDefinition formName = new ExtendedPropertyDefinition(26, MapiPropertyType.String);
+                            ExtendedPropertyDefinition formName = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                             foreach (ExtendedProperty extProp in note.ExtendedProperties)
                             {
                                 if (extProp.PropertyDefinition == formName)
@@ -326,7 +326,7 @@ namespace LandaLio
                         }
                         break;
                     default:
-                        noteError.SetError("No field found with the name " + field, -1022, "GetField");
+                        noteError.SetError("No field found with the name " + field, (int)ErrorCodes.ED_ERR_FIELD_DOES_NOT_EXIST, "GetField");
                         result = "!!ERROR!!";
                         break;
                 }
@@ -350,7 +350,7 @@ namespace LandaLio
         public void LoadExtendedProps(EmailMessage note)
         {
             PropertySet extPropertySet = new PropertySet(BasePropertySet.FirstClassProperties);
-            Guid noteGuid = new Guid("0006200E-0000-0000-C000-000000000046");
+            Guid noteGuid = new Guid(PSETID_Note);
             extPropertySet.Add(new ExtendedPropertyDefinition(noteGuid, 0x8B00, MapiPropertyType.Integer));
             extPropertySet.Add(new ExtendedPropertyDefinition(noteGuid, 0x8B02, MapiPropertyType.Integer));
             extPropertySet.Add(new ExtendedPropertyDefinition(noteGuid, 0x8B03, MapiPropertyType.Integer));
@@ -364,7 +364,7 @@ namespace LandaLio
 
         public void SetDefaultNoteProperties(EmailMessage note)
         {
-            Guid noteGuid = new Guid("0006200E-0000-0000-C000-000000000046");
+            Guid noteGuid = new Guid(PSETID_Note);
             ExtendedPropertyDefinition colorProp = new ExtendedPropertyDefinition(noteGuid, 0x8B00, MapiPropertyType.Integer);
             ExtendedPropertyDefinition widthProp = new ExtendedPropertyDefinition(noteGuid, 0x8B02, MapiPropertyType.Integer);
             ExtendedPropertyDefinition heightProp = new ExtendedPropertyDefinition(noteGuid, 0x8B03, MapiPropertyType.Integer);
@@ -464,7 +464,7 @@ namespace LandaLio
                         prop = new ExtendedPropertyDefinition(new Guid(PSETID_Custom), field, MapiPropertyType.Boolean);
                         break;
                     default:
-                        noteError.SetError("Invalid Custom Field type specified", -4, "CreateCustomField");
+                        noteError.SetError("Invalid Custom Field type specified", (int)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "CreateCustomField");
                         break;
 
                 }
@@ -527,7 +527,7 @@ namespace LandaLio
                         note.SetExtendedProperty(prop, Convert.ToBoolean(value));
                         break;
                     default:
-                        noteError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        noteError.SetError("Invalid field type specified", (int)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "SetCustomField");
                         break;
                 }
 

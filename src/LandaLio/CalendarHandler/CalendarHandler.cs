@@ -76,7 +76,7 @@ namespace LandaLio
                         break;
 
                     case "billinginformation":
-                        ExtendedPropertyDefinition PR_BILLING_INFORMATION = new ExtendedPropertyDefinition(new Guid(PSETID_Common), 0x8535, MapiPropertyType.String);
+                        ExtendedPropertyDefinition PR_BILLING_INFORMATION = new ExtendedPropertyDefinition(new Guid(PSETID_Common), (int)NamedProperties.BILLINGINFORMATION, MapiPropertyType.String);
                         evt.SetExtendedProperty(PR_BILLING_INFORMATION, value);
                         break;
 
@@ -115,12 +115,12 @@ namespace LandaLio
                         break;
 
                     case "contacts":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "duration":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         rv = false;
                         break;
 
@@ -129,7 +129,7 @@ namespace LandaLio
                         break;
 
                     case "formname":
-                        ExtendedPropertyDefinition PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition(0x1A, MapiPropertyType.String);
+                        ExtendedPropertyDefinition PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                         evt.SetExtendedProperty(PR_CONVERSATION_TOPIC, value);
                         break;
 
@@ -152,7 +152,7 @@ namespace LandaLio
                         break;
 
                     case "isrecurring":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         rv = false;
                         break;
 
@@ -193,42 +193,42 @@ namespace LandaLio
                         break;
 
                     case "messageclass":
-                        ExtendedPropertyDefinition PR_MESSAGE_CLASS = new ExtendedPropertyDefinition(0x1A, MapiPropertyType.String);
+                        ExtendedPropertyDefinition PR_MESSAGE_CLASS = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                         evt.SetExtendedProperty(PR_MESSAGE_CLASS, value);
                         break;
 
                     case "mileage":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "modify":
-                        calError.SetError("The " + field + " field is read only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         rv = false;
                         break;
 
                     case "netmeetingautostart":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "netmeetingofficedocument":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "netmeetingorganizeralias":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "netmeetingserver":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "netmeetingtype":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
@@ -249,7 +249,7 @@ namespace LandaLio
                         break;
 
                     case "organizer":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         rv = false;
                         break;
 
@@ -262,17 +262,17 @@ namespace LandaLio
                         break;
 
                     case "reminderoverridedefault":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "remindersound":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
                     case "remindersoundfile":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "SetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "SetField");
                         rv = false;
                         break;
 
@@ -326,7 +326,7 @@ namespace LandaLio
                         break;
 
                     case "size":
-                        calError.SetError("The " + field + " field is read-only.", -1096, "SetField");
+                        calError.SetError("The " + field + " field is read-only.", (int)ErrorCodes.ED_ERR_FIELD_READ_ONLY, "SetField");
                         rv = false;
                         break;
 
@@ -345,7 +345,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        calError.SetError("No field found with the name " + field, -1022, "SetField");
+                        calError.SetError("No field found with the name " + field, (int)ErrorCodes.ED_ERR_FIELD_DOES_NOT_EXIST, "SetField");
                         rv = false;
                         break;
                 }
@@ -396,7 +396,7 @@ namespace LandaLio
                         {
                             if (evt.ExtendedProperties.Count > 0)
                             {
-                                PR_BILLING_INFORMATION = new ExtendedPropertyDefinition(new Guid(PSETID_Common), 0x8535, MapiPropertyType.String);
+                                PR_BILLING_INFORMATION = new ExtendedPropertyDefinition(new Guid(PSETID_Common), (int)NamedProperties.BILLINGINFORMATION, MapiPropertyType.String);
                                 foreach (ExtendedProperty p in evt.ExtendedProperties)
                                 {
                                     if (p.PropertyDefinition == PR_BILLING_INFORMATION)
@@ -448,7 +448,7 @@ namespace LandaLio
                         break;
 
                     case "contacts":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
@@ -463,7 +463,7 @@ namespace LandaLio
                     case "formname":
                         if (evt.ExtendedProperties.Count > 0)
                         {
-                            PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition(0x1A, MapiPropertyType.String);
+                            PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                             foreach (ExtendedProperty p in evt.ExtendedProperties)
                             {
                                 if (p.PropertyDefinition == PR_CONVERSATION_TOPIC)
@@ -533,7 +533,7 @@ namespace LandaLio
                         break;
 
                     case "mileage":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
@@ -542,27 +542,27 @@ namespace LandaLio
                         break;
 
                     case "netmeetingautostart":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "netmeetingofficedocument":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "netmeetingorganizeralias":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "netmeetingserver":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "netmeetingtype":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
@@ -597,17 +597,17 @@ namespace LandaLio
                         break;
 
                     case "reminderoverridedefault":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "remindersound":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
                     case "remindersoundfile":
-                        calError.SetError("The " + field + " field is unsupported.", -1101, "GetField");
+                        calError.SetError("The " + field + " field is unsupported.", (int)ErrorCodes.ED_ERR_FIELD_UNSUPPORTED, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
 
@@ -677,7 +677,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        calError.SetError("No field found with the name " + field, -1022, "GetField");
+                        calError.SetError("No field found with the name " + field, (int)ErrorCodes.ED_ERR_FIELD_DOES_NOT_EXIST, "GetField");
                         rv = "!!ERROR!!";	// Simulating the behavior that's happening in Redemption
                         break;
                 }
@@ -720,7 +720,7 @@ namespace LandaLio
             }
             catch (Exception ex)
             {
-                calError.SetError("Error deleting the calendar item: " + ex.Message, -1, ex.Source);
+                calError.SetError("Error deleting the calendar item: " + ex.Message, (int)ErrorCodes.ED_ERR_GENERAL_ERROR, ex.Source);
                 return false;
             }
             return rv;
@@ -803,7 +803,7 @@ namespace LandaLio
                         {
                             // The user hasn't specified the type of response in Redemption (i have fixed this up in the COM wrapper), so
                             // throw an exception back to the client. 
-                            calError.SetError("No meeting response type has been specified.", -1201, "Save");
+                            calError.SetError("No meeting response type has been specified.", (int)ErrorCodes.ED_ERR_REQUEST_FAILED, "Save");
                             return "!!ERROR!!";
                         }
 
@@ -811,7 +811,7 @@ namespace LandaLio
                         // will be thrown by the previous call. Regardless, be prepared for it all! ;-)
                         if (results == null)
                         {
-                            calError.SetError("Error responding to the request.", -1201, "Save");
+                            calError.SetError("Error responding to the request.", (int)ErrorCodes.ED_ERR_REQUEST_FAILED, "Save");
                             return "!!ERROR!!";
                         }
 
@@ -826,7 +826,7 @@ namespace LandaLio
                     }
                     else
                     {
-                        calError.SetError("Invalid parameter specified for the Save command", -4, "Save");
+                        calError.SetError("Invalid parameter specified for the Save command", (int)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "Save");
                         return "!!ERROR!!";
                     }
                 }
@@ -906,7 +906,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        calError.SetError("Invalid custom field type specified", -4, "CreateCustomField");
+                        calError.SetError("Invalid custom field type specified", (int)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "CreateCustomField");
                         break;
                 }
 
@@ -999,7 +999,7 @@ namespace LandaLio
                         break;
 
                     default:
-                        calError.SetError("Invalid field type specified", -4, "SetCustomField");
+                        calError.SetError("Invalid field type specified", (int)ErrorCodes.ED_ERR_COMMAND_NOT_FOUND, "SetCustomField");
                         break;
                 }
 
