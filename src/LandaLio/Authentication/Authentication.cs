@@ -37,7 +37,7 @@ namespace LandaLio.Authentication
 		///<summary>
 		/// This service connects a service object to the Exchange web service using the authentication information provided.
 		///</summary>
-		///<param name="userdData">This is an interface to an implemented class with the connecting user data. The class is pulled from the MELRARIO_ExchangeInterface 
+		///<param name="userData">This is an interface to an implemented class with the connecting user data. The class is pulled from the MELRARIO_ExchangeInterface 
 		/// settings with the GetUserData() method.</param>
 		///<param name="listener">This is the trace object used to record log information about the communications between the mail client and the
 		/// Exchange server.</param>
@@ -106,7 +106,7 @@ namespace LandaLio.Authentication
 		/// This service connects a service object to the Exchange web service using the authentication information provided and using
 		/// the passed in values for impersonation.
 		///</summary>
-		///<param name="userdData">This is an interface to an implemented class with the connecting user data. The class is pulled from the MELRARIO_ExchangeInterface 
+		///<param name="userData">This is an interface to an implemented class with the connecting user data. The class is pulled from the MELRARIO_ExchangeInterface 
 		/// settings with the GetUserData() method.</param>
 		///<param name="listener">This is the trace object used to record log information about the communications between the mail client and the
 		/// Exchange server.</param>

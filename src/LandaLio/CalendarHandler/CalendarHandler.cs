@@ -129,8 +129,8 @@ namespace LandaLio
                         break;
 
                     case "formname":
-                        ExtendedPropertyDefinition PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
-                        evt.SetExtendedProperty(PR_CONVERSATION_TOPIC, value);
+                        ExtendedPropertyDefinition PR_FORM_NAME = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
+                        evt.SetExtendedProperty(PR_FORM_NAME, value);
                         break;
 
                     case "importance":
@@ -374,8 +374,8 @@ namespace LandaLio
                 string fieldName = field.Replace(" ", "");
 
                 ExtendedPropertyDefinition PR_BILLING_INFORMATION;
-                ExtendedPropertyDefinition PR_CONVERSATION_TOPIC;
-                ExtendedPropertyDefinition PR_MESSAGE_RESPONSE_REQUESTED;
+                ExtendedPropertyDefinition PR_FORM_NAME;
+                ExtendedPropertyDefinition PR_RESPONSE_STATUS;
 
                 // Before we start doing anything, try to get the field specified. If we hit an exception,
                 // throw it back to the client application.
@@ -463,10 +463,10 @@ namespace LandaLio
                     case "formname":
                         if (evt.ExtendedProperties.Count > 0)
                         {
-                            PR_CONVERSATION_TOPIC = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
+                            PR_FORM_NAME = new ExtendedPropertyDefinition((int)NamedProperties.FORMNAME, MapiPropertyType.String);
                             foreach (ExtendedProperty p in evt.ExtendedProperties)
                             {
-                                if (p.PropertyDefinition == PR_CONVERSATION_TOPIC)
+                                if (p.PropertyDefinition == PR_FORM_NAME)
                                 {
                                     rv = p.Value.ToString();
                                     break;
@@ -503,10 +503,10 @@ namespace LandaLio
                     case "meetingresponse":
                         if (evt.ExtendedProperties.Count > 0)
                         {
-                            PR_MESSAGE_RESPONSE_REQUESTED = new ExtendedPropertyDefinition(new Guid(PSETID_Appointment), 0x8218, MapiPropertyType.Integer);
+                            PR_RESPONSE_STATUS = new ExtendedPropertyDefinition(new Guid(PSETID_Appointment), 0x8218, MapiPropertyType.Integer);
                             foreach (ExtendedProperty p in evt.ExtendedProperties)
                             {
-                                if (p.PropertyDefinition == PR_MESSAGE_RESPONSE_REQUESTED)
+                                if (p.PropertyDefinition == PR_RESPONSE_STATUS)
                                 {
                                     rv = p.Value.ToString();
                                     break;
